@@ -1153,7 +1153,7 @@ public class eventController1P : MonoBehaviour
         return touchResult;
     }
 
-    Color getColorToIndex(int idx)
+    public static Color getColorToIndex(int idx)
     {
         Color c = Color.white;
 
