@@ -161,10 +161,35 @@ public class eventController : MonoBehaviour
     {
         GameObject block = new GameObject("newBlock" + slot + preset);
         block.transform.position = pos;
+        makeBlockCells(block, preset, isCopy);
 
+        if (!isCopy)
+        {
+            block.tag = "presetBlock";
+            // The anchor is always a cell, so the box starts from it.
+            float minX = 0f, maxX = 0f, minY = 0f, maxY = 0f;
+            for (int k = 0; k < block.transform.childCount; k++)
+            {
+                Vector3 p = block.transform.GetChild(k).localPosition;
+                minX = System.Math.Min(minX, p.x);
+                maxX = System.Math.Max(maxX, p.x);
+                minY = System.Math.Min(minY, p.y);
+                maxY = System.Math.Max(maxY, p.y);
+            }
+            BoxCollider2D box = block.AddComponent<BoxCollider2D>();
+            box.size = new Vector2(maxX - minX + 1f, maxY - minY + 1f);
+            box.offset = new Vector2((minX + maxX) / 2f, (minY + maxY) / 2f);
+        }
+        return block;
+    }
+
+    /// <summary>
+    /// Gives the object one coloured child cell per cell of the preset, placed from the anchor.
+    /// </summary>
+    private void makeBlockCells(GameObject block, int preset, bool isCopy)
+    {
         bool[,] shape = new bool[4, 4];
         getBlockData(ref shape, preset);
-        int minI = 3, maxI = 0, minJ = 3, maxJ = 0;
         for (int i = 0; i < 4; i++)
         {
             for (int j = 0; j < 4; j++)
@@ -176,22 +201,9 @@ public class eventController : MonoBehaviour
                     child.transform.localPosition = new Vector3(i - 1, -(j - 1), 0f);
                     child.AddComponent<SpriteRenderer>();
                     setBlockColor(child, preset, isCopy);
-                    minI = System.Math.Min(minI, i);
-                    maxI = System.Math.Max(maxI, i);
-                    minJ = System.Math.Min(minJ, j);
-                    maxJ = System.Math.Max(maxJ, j);
                 }
             }
         }
-
-        if (!isCopy)
-        {
-            block.tag = "presetBlock";
-            BoxCollider2D box = block.AddComponent<BoxCollider2D>();
-            box.size = new Vector2(maxI - minI + 1, maxJ - minJ + 1);
-            box.offset = new Vector2((minI + maxI) / 2f - 1f, 1f - (minJ + maxJ) / 2f);
-        }
-        return block;
     }
 
     /// <summary>
@@ -365,22 +377,7 @@ public class eventController : MonoBehaviour
             Destroy(helpShadow.transform.GetChild(k).gameObject);
         }
 
-        bool[,] shape = new bool[4, 4];
-        getBlockData(ref shape, preset);
-        for (int i = 0; i < 4; i++)
-        {
-            for (int j = 0; j < 4; j++)
-            {
-                if (shape[i, j])
-                {
-                    GameObject child = new GameObject("shadow" + i + j);
-                    child.transform.parent = helpShadow.transform;
-                    child.transform.localPosition = new Vector3(i - 1, -(j - 1), 0f);
-                    child.AddComponent<SpriteRenderer>();
-                    setBlockColor(child, preset, true);
-                }
-            }
-        }
+        makeBlockCells(helpShadow, preset, true);
 
         helpShadow.SetActive(show);
         helpShadow.GetComponent<Animator>().SetBool("blink", blink);

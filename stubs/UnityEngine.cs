@@ -74,18 +74,10 @@ namespace UnityEngine
             return c;
         }
 
-        /// <summary>The active object of that name, or of that path of names from a root.</summary>
+        /// <summary>The active object of that name.</summary>
         public static GameObject Find(string name)
         {
-            string[] path = name.Split('/', 2);
-            foreach (GameObject go in Loop.objects.ToArray())
-            {
-                if (go.name != path[0] || !go.activeInHierarchy) continue;
-                if (path.Length == 1) return go;
-                Transform t = go.transform.Find(path[1]);
-                if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-            }
-            return null;
+            return Loop.objects.Find(go => go.name == name && go.activeInHierarchy);
         }
     }
 
@@ -131,8 +123,6 @@ namespace UnityEngine
                 value?.children.Add(this);
             }
         }
-
-        public void SetParent(Transform value) { parent = value; }
 
         public Vector3 lossyScale
         {
@@ -183,7 +173,6 @@ namespace UnityEngine
         public override int GetHashCode() { return x.GetHashCode() ^ y.GetHashCode() << 2; }
         public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
         public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-        public override string ToString() { return $"({x:F2}, {y:F2})"; }
     }
 
     public struct Vector3
@@ -196,7 +185,6 @@ namespace UnityEngine
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
         public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-        public override string ToString() { return $"({x:F2}, {y:F2}, {z:F2})"; }
     }
 
     public struct Color
@@ -208,8 +196,6 @@ namespace UnityEngine
         public static Color yellow { get { return new Color(1f, 0.92f, 0.016f); } }
         public static Color green { get { return new Color(0f, 1f, 0f); } }
         public static Color blue { get { return new Color(0f, 0f, 1f); } }
-        public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f); } }
-        public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
     }
 
     public static class Random
@@ -217,7 +203,6 @@ namespace UnityEngine
         static System.Random generator = new System.Random();
         public static void InitState(int seed) { generator = new System.Random(seed); }
         public static int Range(int min, int max) { return generator.Next(min, max); }
-        public static float Range(float min, float max) { return min + (float)generator.NextDouble() * (max - min); }
     }
 
     public static class Debug

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using Spine.Unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -368,6 +366,7 @@ public class GameTests
         host.run("drag 1 3 4");
         host.run("wait 1.5");
         Assert.True(host.game.tutorialMaskPopup.activeSelf);
+        Assert.Equal(1, host.game.finger.GetComponent<Animator>().GetInteger("touchType"));
         string rotations = text("rotateCountText");
         host.run("rotate 2 4");
         Assert.Equal(rotations, text("rotateCountText"));
