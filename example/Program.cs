@@ -30,7 +30,7 @@ public class Host
             {
                 host.run(line);
             }
-            catch (FormatException)
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
             {
                 Console.WriteLine("commands: drag SLOT X Y | rotate X Y | tap PX PY | escape | press METHOD [ARG] | wait SECONDS");
             }
@@ -172,7 +172,7 @@ public class Host
                 Loop.Frame(null, KeyCode.Escape);
                 break;
             case "press":
-                MethodInfo method = typeof(eventController1P).GetMethod(w[1]);
+                MethodInfo method = typeof(eventController1P).GetMethod(w[1]) ?? throw new FormatException(line);
                 ParameterInfo[] parameters = method.GetParameters();
                 object[] arguments = parameters.Length == 0 ? null : new[] { Convert.ChangeType(w[2], parameters[0].ParameterType) };
                 Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
