@@ -314,11 +314,9 @@ public class eventController : MonoBehaviour
         {
             for (int j = 0; j < 4; j++)
             {
-                int x = posx - 1 + i;
-                int y = posy - 1 + j;
-                if (shape[i, j] && x >= 0 && x < 8 && y >= 0 && y < 8)
+                if (shape[i, j])
                 {
-                    test[x, y] = preset + 1;
+                    test[posx - 1 + i, posy - 1 + j] = preset + 1;
                 }
             }
         }
