@@ -192,7 +192,7 @@ public class Host
         return value == 0 ? '.' : value == -2 ? '#' : "0123456789A"[value];
     }
 
-    static bool isGrey(Color c)
+    public static bool isGrey(Color c)
     {
         return c.r == c.g && c.g == c.b && c.r < 1f;
     }

@@ -70,7 +70,7 @@ namespace UnityEngine
         {
             T c = new T { gameObject = this };
             components.Add(c);
-            if (c is MonoBehaviour m) Loop.awake(m);
+            if (c is MonoBehaviour m) Loop.call(m, "Awake");
             return c;
         }
 
@@ -101,8 +101,7 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time)
         {
-            MethodInfo m = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            Loop.timers.Add(new Loop.Routine { owner = this, wakeTime = Loop.time + time, call = () => m.Invoke(this, null) });
+            Loop.timers.Add(new Loop.Routine { owner = this, wakeTime = Loop.time + time, call = () => Loop.call(this, methodName) });
         }
     }
 
@@ -179,11 +178,9 @@ namespace UnityEngine
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) : this(x, y, 0f) { }
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-        public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
     }
 
@@ -410,9 +407,10 @@ namespace UnityEngine
             public int frame = frameCount;
         }
 
-        internal static void awake(MonoBehaviour m)
+        /// <summary>Calls the script's own method of that name, public or not, where it has one.</summary>
+        internal static void call(MonoBehaviour m, string method)
         {
-            m.GetType().GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(m, null);
+            m.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(m, null);
         }
 
         internal static void remove(GameObject go)
@@ -463,12 +461,12 @@ namespace UnityEngine
             {
                 if (started.Contains(m) || !alive(m)) continue;
                 started.Add(m);
-                m.GetType().GetMethod("Start", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(m, null);
+                call(m, "Start");
             }
             beforeUpdate?.Invoke();
             foreach (MonoBehaviour m in behaviours())
             {
-                if (alive(m)) m.GetType().GetMethod("Update", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(m, null);
+                if (alive(m)) call(m, "Update");
             }
             foreach (Routine r in timers.ToArray())
             {

@@ -61,8 +61,7 @@ public class GameTests
         {
             if (piece.tag == "presetBlock" && piece.name[8] - '0' == slot)
             {
-                Color c = piece.transform.GetChild(0).GetComponent<SpriteRenderer>().color;
-                return c.r == 0.5f && c.g == 0.5f && c.b == 0.5f;
+                return Host.isGrey(piece.transform.GetChild(0).GetComponent<SpriteRenderer>().color);
             }
         }
         return false;
