@@ -43,7 +43,7 @@ public class eventController : MonoBehaviour
 
     public struct positionCheckValue
     {
-        public bool PosiotionVerification;
+        public bool PositionVerification;
         public int blockIdx;
         public int posx;
         public int posy;
@@ -90,11 +90,11 @@ public class eventController : MonoBehaviour
 
     public void gameStart()
     {
-        fieldClrar();
+        fieldClear();
         hideHint();
     }
 
-    public void fieldClrar()
+    public void fieldClear()
     {
         for (int x = 0; x < 8; x++)
         {
@@ -283,7 +283,7 @@ public class eventController : MonoBehaviour
     /// Reads slot and preset from the piece's name and checks whether it fits at the anchor cell
     /// under the screen point.
     /// </summary>
-    public positionCheckValue isPosiotionVerification(GameObject piece, Vector3 screenPosition, bool isAdd)
+    public positionCheckValue isPositionVerification(GameObject piece, Vector3 screenPosition, bool isAdd)
     {
         positionCheckValue value = new positionCheckValue();
         value.blockIdx = int.Parse(piece.name.Substring("newBlock".Length, 1));
@@ -297,7 +297,7 @@ public class eventController : MonoBehaviour
         bool[,] shape = new bool[4, 4];
         getBlockData(ref shape, value.blockType);
         value.blockShape = shape;
-        value.PosiotionVerification = isVerification(ref shape, ref pos);
+        value.PositionVerification = isVerification(ref shape, ref pos);
         return value;
     }
 

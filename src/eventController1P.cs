@@ -72,7 +72,7 @@ public class eventController1P : MonoBehaviour
 
         if (isTutorial)
         {
-            setTurorialField(1);
+            setTutorialField(1);
             finger.SetActive(true);
             StartCoroutine(fingerAniSetting());
         }
@@ -86,7 +86,7 @@ public class eventController1P : MonoBehaviour
     /// Builds a fixed tutorial board for the given stage. Field value 0 is an empty target cell, 1
     /// to 5 are random colours, and -2 is used for all other cells.
     /// </summary>
-    void setTurorialField(int stage)
+    void setTutorialField(int stage)
     {
         int nextBlockNumber = 1; //다음에 생성될 블럭 번호
         int rotateNeedCount = 1;
@@ -596,7 +596,7 @@ public class eventController1P : MonoBehaviour
     private GameObject getClickedObj(Vector3 touchPosition)
     {
         Vector3 worldPosition = sEventController.getTouchworldPosition(touchPosition);
-        GameObject returnObejct = null;
+        GameObject returnObject = null;
 
         // Picks the collider within radius LD of the touch, filtered by layerMask, so a touch near
         // but not on a piece still selects it.
@@ -639,7 +639,7 @@ public class eventController1P : MonoBehaviour
                 int newBlockIndex = int.Parse(collider.name.Substring("newBlock".Length, 1));
                 if (nextBlockObjActive[newBlockIndex])
                 {
-                    returnObejct = collider.gameObject;
+                    returnObject = collider.gameObject;
                 }
                 else
                 {
@@ -653,16 +653,16 @@ public class eventController1P : MonoBehaviour
                 {
                     // The digits after "rotateButton" and "RTDotRow" are doubled to reach board
                     // coordinates. For example, rotateButton2 in RTDotRow2 gives (4,4).
-                    int childNumer = int.Parse(collider.name.Substring("rotateButton".Length));
+                    int childNumber = int.Parse(collider.name.Substring("rotateButton".Length));
                     int parentNumber = int.Parse(collider.transform.parent.name.Substring("RTDotRow".Length));
-                    childNumer = childNumer * 2;
+                    childNumber = childNumber * 2;
                     parentNumber = parentNumber * 2;
                     // In stages 4 and 5 the button at (2,4) is refused until the one at (4,4) has
                     // been pressed enough times: once in stage 4, twice in stage 5. This forces
                     // the intended order of rotations.
                     if (tutorialType == 4)
                     {
-                        if ((childNumer == 2) && (parentNumber == 4))
+                        if ((childNumber == 2) && (parentNumber == 4))
                         {
                             if (tutorialRot2 >= 1)
                             {
@@ -673,14 +673,14 @@ public class eventController1P : MonoBehaviour
                                 rotateCheck = false;
                             }
                         }
-                        if ((childNumer == 4) && (parentNumber == 4))
+                        if ((childNumber == 4) && (parentNumber == 4))
                         {
                             tutorialRot2++;
                         }
                     }
                     else if (tutorialType == 5)
                     {
-                        if ((childNumer == 2) && (parentNumber == 4))
+                        if ((childNumber == 2) && (parentNumber == 4))
                         {
                             if (tutorialRot2 >= 2)
                             {
@@ -691,7 +691,7 @@ public class eventController1P : MonoBehaviour
                                 rotateCheck = false;
                             }
                         }
-                        if ((childNumer == 4) && (parentNumber == 4))
+                        if ((childNumber == 4) && (parentNumber == 4))
                         {
                             tutorialRot2++;
                         }
@@ -707,7 +707,7 @@ public class eventController1P : MonoBehaviour
             }
         }
 
-        return returnObejct;
+        return returnObject;
     }
 
     void rotateAfterFunction(int rotDotPosX, int rotDotPosY)
@@ -886,9 +886,9 @@ public class eventController1P : MonoBehaviour
                 beforePositionX = blockPositionNumbers[0];
                 beforePositionY = blockPositionNumbers[1];
 
-                eventController.positionCheckValue valueInfo = sEventController.isPosiotionVerification(selectedObject, interfacePosition, false);
+                eventController.positionCheckValue valueInfo = sEventController.isPositionVerification(selectedObject, interfacePosition, false);
                 sEventController.refreshField();
-                if (valueInfo.PosiotionVerification)                                             //true is a place where is possible
+                if (valueInfo.PositionVerification)                                             //true is a place where is possible
                 {
                     // The ghost copy is taken from the slot given by the verification result, not
                     // from the dragged object, and is moved to the snapped cell.
@@ -923,8 +923,8 @@ public class eventController1P : MonoBehaviour
         {
             soundController.instance.playTouchSE();
             interfacePosition = sEventController.addYPosition(selectedObject, interfacePosition, true);
-            eventController.positionCheckValue valueInfo = sEventController.isPosiotionVerification(selectedObject, interfacePosition, false);
-            if (valueInfo.PosiotionVerification)                                             //true면 배치할 수 있는 곳
+            eventController.positionCheckValue valueInfo = sEventController.isPositionVerification(selectedObject, interfacePosition, false);
+            if (valueInfo.PositionVerification)                                             //true면 배치할 수 있는 곳
             {
                 // blockShape is a 4x4 grid anchored one cell up-left of (posx, posy). Field values
                 // are the block type plus one, keeping 0 for empty.
@@ -1090,7 +1090,7 @@ public class eventController1P : MonoBehaviour
             tutorialType++;
             fadeOutMaskAM.SetBool("hideTrigger", true);
             
-            // With six stages set up in setTurorialField, stage 6 is never reached by this
+            // With six stages set up in setTutorialField, stage 6 is never reached by this
             // increment.
             if (tutorialType > 5)
             {
@@ -1099,7 +1099,7 @@ public class eventController1P : MonoBehaviour
             }
             else
             {
-                setTurorialField(tutorialType);
+                setTutorialField(tutorialType);
 
                 yield return new WaitForSeconds(0.5f);
 
@@ -1659,7 +1659,7 @@ public class eventController1P : MonoBehaviour
     {
         sInterfaceData1P.addRotateCount(5);
         sInterfaceData1P.hideGameoverPopup();
-        sEventController.fieldClrar();
+        sEventController.fieldClear();
         refreshAll();
     }
 
@@ -1787,14 +1787,14 @@ public class eventController1P : MonoBehaviour
                 int nowFaceIcon = PlayerPrefs.GetInt("nowFaceIcon", 1);
                 faceChangeButton_SP.loop = false;
                 faceChangeButton_SP.AnimationName = "face" + nowFaceIcon + "_1";
-                // The Spine face plays its "_1" score animation once, then turnNomalFace restores
+                // The Spine face plays its "_1" score animation once, then turnNormalFace restores
                 // the looping idle after 0.8 seconds.
-                Invoke("turnNomalFace", 0.8f);
+                Invoke("turnNormalFace", 0.8f);
             }
         }
     }
 
-    private void turnNomalFace()
+    private void turnNormalFace()
     {
         int nowFaceIcon = PlayerPrefs.GetInt("nowFaceIcon", 1);
         faceChangeButton_SP.loop = true;
