@@ -1403,56 +1403,56 @@ public class eventController1P : MonoBehaviour
     bool isNotMove()
     {
         bool notMove = false;
-        bool possibleSTOP = true;
-        bool hintFlag = false;
+        bool keepScanning = true;
+        bool anyFit = false;
         // Per slot: [0] counts fits found (0 none, 1 exactly one, 2 two or more), [1] and [2] hold
         // the row and column of the first fit.
-        int[,] pp = new int[3, 3];
+        int[,] fitInfo = new int[3, 3];
 
         for (int blockNum = 0; blockNum < 3; blockNum++)
         {
             if (nextBlockObjArray[blockNum] != null)
             {
-                bool checkVer = false;
-                bool checkVer2 = false;
-                bool isCountOut = false;
-                bool[,] testSet = new bool[4, 4];
-                int[] posSet = new int[2];
+                bool fits = false;
+                bool canPlace = false;
+                bool firstFitFound = false;
+                bool[,] blockShape = new bool[4, 4];
+                int[] position = new int[2];
                 int blockIndex = 0;
 
                 blockIndex = int.Parse(nextBlockObjArray[blockNum].name.Substring("newBlock0".Length));
-                sEventController.getBlockData(ref testSet, blockIndex);
+                sEventController.getBlockData(ref blockShape, blockIndex);
 
-                possibleSTOP = true;
+                keepScanning = true;
                 for (int y = 0; y < 8; y++)
                 {
-                    if (possibleSTOP)
+                    if (keepScanning)
                     {
-                        posSet[1] = y;
+                        position[1] = y;
                         for (int x = 0; x < 8; x++)
                         {
-                            posSet[0] = x;
-                            checkVer = sEventController.isVerification(ref testSet, ref posSet);
+                            position[0] = x;
+                            fits = sEventController.isVerification(ref blockShape, ref position);
 
-                            if (checkVer)
+                            if (fits)
                             {
                                 // A second fit for the same piece stops its scan early, because
                                 // only a single forced placement is worth a hint.
-                                if (isCountOut)
+                                if (firstFitFound)
                                 {
-                                    possibleSTOP = false;
-                                    pp[blockNum, 0] = 2;
+                                    keepScanning = false;
+                                    fitInfo[blockNum, 0] = 2;
                                     break;
                                 }
                                 else
                                 {
-                                    isCountOut = true;
-                                    pp[blockNum, 0] = 1;
-                                    pp[blockNum, 1] = y;
-                                    pp[blockNum, 2] = x;
-                                    hintFlag = true;
+                                    firstFitFound = true;
+                                    fitInfo[blockNum, 0] = 1;
+                                    fitInfo[blockNum, 1] = y;
+                                    fitInfo[blockNum, 2] = x;
+                                    anyFit = true;
                                 }
-                                checkVer2 = true;
+                                canPlace = true;
                             }
                         }
                     }
@@ -1463,49 +1463,49 @@ public class eventController1P : MonoBehaviour
                 }
                 // A piece that fits nowhere is locked and drawn in the disabled colour, so a drag
                 // on it is refused in getClickedObj.
-                nextBlockObjActive[blockNum] = checkVer2;
-                notMoveAction(!checkVer2, blockNum);
+                nextBlockObjActive[blockNum] = canPlace;
+                notMoveAction(!canPlace, blockNum);
             }
         }
 
         // The hint is shown only when exactly one piece has exactly one fit. A piece with several
         // fits, or two pieces that each fit once, suppresses it.
-        bool isPosible = false;
+        bool hintPossible = false;
         int possibleIndex = 0;
         for (int blockNum = 0; blockNum < 3; blockNum++)
         {
-            if (pp[blockNum, 0] == 2)
+            if (fitInfo[blockNum, 0] == 2)
             {
-                isPosible = false;
+                hintPossible = false;
                 break;
             }
-            if (pp[blockNum, 0] == 1)
+            if (fitInfo[blockNum, 0] == 1)
             {
-                if (isPosible)
+                if (hintPossible)
                 {
-                    isPosible = false;
+                    hintPossible = false;
                     break;
                 }
                 else
                 {
-                    isPosible = true;
+                    hintPossible = true;
                     possibleIndex = blockNum;
                 }
             }
         }
-        if (isPosible)
+        if (hintPossible)
         {
-            Debug.Log(pp[possibleIndex, 1].ToString() + "," + pp[possibleIndex, 2].ToString() + "확인");
+            Debug.Log(fitInfo[possibleIndex, 1].ToString() + "," + fitInfo[possibleIndex, 2].ToString() + "확인");
             int blockIndex = 0;
             blockIndex = int.Parse(nextBlockObjArray[possibleIndex].name.Substring("newBlock0".Length));
             // The hint takes x before y, so column and row are swapped back from the order they
             // were stored in.
-            sEventController.showHint(true, pp[possibleIndex, 2], pp[possibleIndex, 1], blockIndex);
+            sEventController.showHint(true, fitInfo[possibleIndex, 2], fitInfo[possibleIndex, 1], blockIndex);
         }
 
-        // hintFlag is set by any fit at all, so the result stays false while at least one piece
+        // anyFit is set by any fit at all, so the result stays false while at least one piece
         // can still be placed.
-        notMove = !hintFlag;
+        notMove = !anyFit;
         return notMove;
     }
 
