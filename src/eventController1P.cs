@@ -1379,19 +1379,19 @@ public class eventController1P : MonoBehaviour
         if (nextBlock != null)
         {
             int childCount = nextBlock.transform.childCount;
-            int isActiveType = 0;
+            int colorIndex = 0;
             if (activeType)
             {
-                isActiveType = -2;
+                colorIndex = -2;
             }
             else
             {
-                isActiveType = int.Parse(nextBlock.name.Substring("newBlock0".Length));
+                colorIndex = int.Parse(nextBlock.name.Substring("newBlock0".Length));
             }
             for (int childIndex = 0; childIndex < childCount; childIndex++)
             {
                 GameObject nextBlockChild = nextBlock.transform.GetChild(childIndex).gameObject;
-                sEventController.setBlockColor(nextBlockChild, isActiveType, false);
+                sEventController.setBlockColor(nextBlockChild, colorIndex, false);
             }
         }
     }
@@ -1583,8 +1583,8 @@ public class eventController1P : MonoBehaviour
             faceChangeButton2.SetActive(true);
             faceChangeButton_SP.gameObject.SetActive(true);
             string spinePath = "faceAnimation/face" + nowFaceIcon + "SkeletonData";
-            SkeletonDataAsset tempSKD = Resources.Load(spinePath) as SkeletonDataAsset;
-            faceChangeButton_SP.skeletonDataAsset = tempSKD;
+            SkeletonDataAsset skeletonData = Resources.Load(spinePath) as SkeletonDataAsset;
+            faceChangeButton_SP.skeletonDataAsset = skeletonData;
             // AnimationName is cleared before Initialize so the new skeleton does not try to play
             // an animation from the previous asset.
             faceChangeButton_SP.skeletonDataAsset.Reset();
@@ -1749,12 +1749,12 @@ public class eventController1P : MonoBehaviour
         faceicon2.sprite = Resources.Load<Sprite>(spriteName);
 
         GameObject faceIcon = sInterfaceData1P.faceGetPopup.transform.FindChild("faceSet/face_icon").gameObject;
-        SpriteRenderer FISR = faceIcon.GetComponent<SpriteRenderer>();
+        SpriteRenderer faceIconRenderer = faceIcon.GetComponent<SpriteRenderer>();
         spriteName = "Sprites/face_icon/face_icon_" + iconIndex.ToString();
-        FISR.sprite = Resources.Load<Sprite>(spriteName);
+        faceIconRenderer.sprite = Resources.Load<Sprite>(spriteName);
 
-        Animator FSANI = faceSet.GetComponent<Animator>();
-        Animator FSANI2 = faceSet2.GetComponent<Animator>();
+        Animator faceSetAnimator = faceSet.GetComponent<Animator>();
+        Animator faceSet2Animator = faceSet2.GetComponent<Animator>();
 
         sInterfaceData1P.popupMask.SetActive(true);
         sInterfaceData1P.faceGetPopup.SetActive(true);
@@ -1763,13 +1763,13 @@ public class eventController1P : MonoBehaviour
         yield return new WaitForSeconds(1.3f);
         sInterfaceData1P.popupMask.SetActive(false);
         faceSet2.SetActive(true);
-        FSANI.SetBool("play", true);
+        faceSetAnimator.SetBool("play", true);
         yield return new WaitForSeconds(0.3f);
-        FSANI2.SetBool("play", true);
+        faceSet2Animator.SetBool("play", true);
 
         yield return new WaitForSeconds(0.5f);
-        FSANI.SetBool("play", false);
-        FSANI2.SetBool("play", false);
+        faceSetAnimator.SetBool("play", false);
+        faceSet2Animator.SetBool("play", false);
         sInterfaceData1P.faceGetPopup.SetActive(false);
     }
 
