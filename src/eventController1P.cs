@@ -89,7 +89,7 @@ public class eventController1P : MonoBehaviour
     void setTutorialField(int stage)
     {
         int nextBlockNumber = 1; //다음에 생성될 블럭 번호
-        int rotateNeedCount = 1;
+        int hintPreset = 1;
         int tutorialPosx = 0; //튜토리얼 보조 화살표 좌표
         int tutorialPosy = 0; 
         tutorialType = stage;
@@ -137,16 +137,16 @@ public class eventController1P : MonoBehaviour
                     }
                 }
                 nextBlockNumber = 1;
-                rotateNeedCount = 3;
+                hintPreset = 3;
                 tutorialPosx = 3;
                 tutorialPosy = 4;
 
-                // Only slot 1 gets a piece in stages 1 to 5; the hint then points at
-                // (tutorialPosx, tutorialPosy) for preset rotateNeedCount.
+                // Only slot 1 gets a piece in stages 1 to 5, of preset hintPreset; the hint then
+                // points at (tutorialPosx, tutorialPosy) in its shape.
                 Vector3 newBlockPosition1 = transform.TransformDirection(sEventController.newBlockPos[nextBlockNumber].transform.position);
-                nextBlockObjArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition1, 3, nextBlockNumber, false);
+                nextBlockObjArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition1, hintPreset, nextBlockNumber, false);
                 nextBlockObjArray[nextBlockNumber].transform.localScale = new Vector3(blockZoomSize, blockZoomSize, 1f);
-                nextBlockObjCopyArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition1, 3, nextBlockNumber, true);
+                nextBlockObjCopyArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition1, hintPreset, nextBlockNumber, true);
                 nextBlockObjCopyArray[nextBlockNumber].SetActive(false);
 
                 nextBlockObjActive[nextBlockNumber] = true;
@@ -174,14 +174,14 @@ public class eventController1P : MonoBehaviour
                     }
                 }
                 nextBlockNumber = 1;
-                rotateNeedCount = 7;
+                hintPreset = 7;
                 tutorialPosx = 3;
                 tutorialPosy = 3;
 
                 Vector3 newBlockPosition2 = transform.TransformDirection(sEventController.newBlockPos[nextBlockNumber].transform.position);
-                nextBlockObjArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition2, 7, nextBlockNumber, false);
+                nextBlockObjArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition2, hintPreset, nextBlockNumber, false);
                 nextBlockObjArray[nextBlockNumber].transform.localScale = new Vector3(blockZoomSize, blockZoomSize, 1f);
-                nextBlockObjCopyArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition2, 7, nextBlockNumber, true);
+                nextBlockObjCopyArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition2, hintPreset, nextBlockNumber, true);
                 nextBlockObjCopyArray[nextBlockNumber].SetActive(false);
 
                 nextBlockObjActive[nextBlockNumber] = true;
@@ -205,14 +205,14 @@ public class eventController1P : MonoBehaviour
                     }
                 }
                 nextBlockNumber = 1;
-                rotateNeedCount = 8;
+                hintPreset = 8;
                 tutorialPosx = 3;
                 tutorialPosy = 4;
 
                 Vector3 newBlockPosition3 = transform.TransformDirection(sEventController.newBlockPos[nextBlockNumber].transform.position);
-                nextBlockObjArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition3, 8, nextBlockNumber, false);
+                nextBlockObjArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition3, hintPreset, nextBlockNumber, false);
                 nextBlockObjArray[nextBlockNumber].transform.localScale = new Vector3(blockZoomSize, blockZoomSize, 1f);
-                nextBlockObjCopyArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition3, 8, nextBlockNumber, true);
+                nextBlockObjCopyArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition3, hintPreset, nextBlockNumber, true);
                 nextBlockObjCopyArray[nextBlockNumber].SetActive(false);
 
                 nextBlockObjActive[nextBlockNumber] = true;
@@ -244,14 +244,14 @@ public class eventController1P : MonoBehaviour
                     }
                 }
                 nextBlockNumber = 1;
-                rotateNeedCount = 4;
+                hintPreset = 4;
                 tutorialPosx = 3;
                 tutorialPosy = 4;
 
                 Vector3 newBlockPosition4 = transform.TransformDirection(sEventController.newBlockPos[nextBlockNumber].transform.position);
-                nextBlockObjArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition4, 4, nextBlockNumber, false);
+                nextBlockObjArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition4, hintPreset, nextBlockNumber, false);
                 nextBlockObjArray[nextBlockNumber].transform.localScale = new Vector3(blockZoomSize, blockZoomSize, 1f);
-                nextBlockObjCopyArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition4, 4, nextBlockNumber, true);
+                nextBlockObjCopyArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition4, hintPreset, nextBlockNumber, true);
                 nextBlockObjCopyArray[nextBlockNumber].SetActive(false);
                 // In stages 4 and 5 the piece starts locked and greyed out. It is unlocked in
                 // rotateAfterFunction once both rotations are done.
@@ -293,14 +293,14 @@ public class eventController1P : MonoBehaviour
                 sEventController.setFieldData(5, 5, 0);
 
                 nextBlockNumber = 1;
-                rotateNeedCount = 9;
+                hintPreset = 9;
                 tutorialPosx = 4;
                 tutorialPosy = 3;
 
                 Vector3 newBlockPosition5 = transform.TransformDirection(sEventController.newBlockPos[nextBlockNumber].transform.position);
-                nextBlockObjArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition5, 9, nextBlockNumber, false);
+                nextBlockObjArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition5, hintPreset, nextBlockNumber, false);
                 nextBlockObjArray[nextBlockNumber].transform.localScale = new Vector3(blockZoomSize, blockZoomSize, 1f);
-                nextBlockObjCopyArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition5, 9, nextBlockNumber, true);
+                nextBlockObjCopyArray[nextBlockNumber] = sEventController.makeBlock(newBlockPosition5, hintPreset, nextBlockNumber, true);
                 nextBlockObjCopyArray[nextBlockNumber].SetActive(false);
                 notMoveAction(true, 1);
 
@@ -354,7 +354,7 @@ public class eventController1P : MonoBehaviour
                 sEventController.setFieldData(4, 0, Random.Range(1, 6));
 
                 nextBlockNumber = 1;
-                rotateNeedCount = 4;
+                hintPreset = 4;
                 tutorialPosx = 3;
                 tutorialPosy = 5;
 
@@ -384,7 +384,7 @@ public class eventController1P : MonoBehaviour
         }
 
         sEventController.refreshField();
-        sEventController.showHint(true, tutorialPosx, tutorialPosy, rotateNeedCount, false);
+        sEventController.showHint(true, tutorialPosx, tutorialPosy, hintPreset, false);
         // Stages 4 and 5 hide the help shadow behind a mask until the required rotations are made.
         if ((tutorialType == 4) || (tutorialType == 5))
         {
