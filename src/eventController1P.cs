@@ -528,9 +528,7 @@ public class eventController1P : MonoBehaviour
                     // the button that opened a popup does not immediately close it.
                     if (pressTrigger && !buttonPressTrigger)
                     {
-                        Vector3 interfacePosition = tch.position;
-
-                        GameObject clickObj = getClickedObj(interfacePosition);
+                        getClickedObj(tch.position);
                         pressTrigger = false;
                     }
                     else
@@ -701,8 +699,7 @@ public class eventController1P : MonoBehaviour
                 // what spends the rotation.
                 if (rotateCheck)
                 {
-                    starRotataionAfterFunc afterRotateFunction = rotateAfterFunction;
-                    sEventController.blockRotateAction(collider, afterRotateFunction);
+                    sEventController.blockRotateAction(collider, rotateAfterFunction);
                 }
             }
         }
@@ -854,10 +851,9 @@ public class eventController1P : MonoBehaviour
             // [0] receives the score from cleared lines and [1] the rotations earned; both are
             // read back in breakAnimationAfterAction.
             int[] breakCheckResult = new int[2]; //part1 remove Score ,part2 get rotateCount
-            breakAnimationAfterFunc afterBreakAnimationFunc = breakAnimationAfterAction;
             // The trailing true marks this check as coming from a rotation rather than a
             // placement.
-            sEventController.breakCheck(ref breakCheckResult, rotDotPosX, rotDotPosY, true, null, afterBreakAnimationFunc);
+            sEventController.breakCheck(ref breakCheckResult, rotDotPosX, rotDotPosY, true, null, breakAnimationAfterAction);
         }
     }
 
@@ -875,8 +871,7 @@ public class eventController1P : MonoBehaviour
             selectedObject.transform.position = sEventController.getTouchworldPosition(interfacePosition);
 
             int[] blockPositionNumbers = new int[2];
-            int blockIndex = 0;
-            blockIndex = int.Parse(selectedObject.name.Substring("newBlock0".Length));
+            int blockIndex = int.Parse(selectedObject.name.Substring("newBlock0".Length));
             sEventController.getBlockPosition(ref blockPositionNumbers, interfacePosition, blockIndex);
 
             // The placement check and the field refresh run only when the touch crosses into a new
@@ -980,10 +975,9 @@ public class eventController1P : MonoBehaviour
 
                 nextBlockObjArray[valueInfo.blockIdx] = null;
                 int[] breakCheckResult = new int[2];
-                breakAnimationAfterFunc afterBreakAnimationFunc = breakAnimationAfterAction;
                 sEventController.hideHint();
                 // The placement score is passed along with the other arguments to breakCheck.
-                sEventController.breakCheck(ref breakCheckResult, valueInfo.posx, valueInfo.posy, false, null, afterBreakAnimationFunc, blockScore);
+                sEventController.breakCheck(ref breakCheckResult, valueInfo.posx, valueInfo.posy, false, null, breakAnimationAfterAction, blockScore);
             }
             else
             {
@@ -1143,11 +1137,8 @@ public class eventController1P : MonoBehaviour
 
             float halfX = popupSize.x / 2f;
             float halfY = popupSize.y / 2f;
-            bool touchXpos = false;
-            bool touchYpos = false;
-
-            touchXpos = (touchPosition.x < (halfX * -1f) || touchPosition.x > (halfX));
-            touchYpos = (touchPosition.y < (halfY * -1f) || touchPosition.y > (halfY));
+            bool touchXpos = (touchPosition.x < (halfX * -1f) || touchPosition.x > (halfX));
+            bool touchYpos = (touchPosition.y < (halfY * -1f) || touchPosition.y > (halfY));
             touchResult = touchXpos || touchYpos;
         }
         return touchResult;
@@ -1293,8 +1284,7 @@ public class eventController1P : MonoBehaviour
         {
             refreshNextBlock();
             // Game over needs both conditions: no piece fits, and no rotations are left.
-            bool checkVerification = isNotMove();
-            if (checkVerification)
+            if (isNotMove())
             {
                 int rotateLeftCount = sInterfaceData1P.getRotateCount();
                 if (rotateLeftCount <= 0)
@@ -1402,7 +1392,6 @@ public class eventController1P : MonoBehaviour
     /// </summary>
     bool isNotMove()
     {
-        bool notMove = false;
         bool keepScanning = true;
         bool anyFit = false;
         // Per slot: [0] counts fits found (0 none, 1 exactly one, 2 two or more), [1] and [2] hold
@@ -1418,9 +1407,7 @@ public class eventController1P : MonoBehaviour
                 bool firstFitFound = false;
                 bool[,] blockShape = new bool[4, 4];
                 int[] position = new int[2];
-                int blockIndex = 0;
-
-                blockIndex = int.Parse(nextBlockObjArray[blockNum].name.Substring("newBlock0".Length));
+                int blockIndex = int.Parse(nextBlockObjArray[blockNum].name.Substring("newBlock0".Length));
                 sEventController.getBlockData(ref blockShape, blockIndex);
 
                 keepScanning = true;
@@ -1496,17 +1483,13 @@ public class eventController1P : MonoBehaviour
         if (hintPossible)
         {
             Debug.Log(fitInfo[possibleIndex, 1].ToString() + "," + fitInfo[possibleIndex, 2].ToString() + "확인");
-            int blockIndex = 0;
-            blockIndex = int.Parse(nextBlockObjArray[possibleIndex].name.Substring("newBlock0".Length));
+            int blockIndex = int.Parse(nextBlockObjArray[possibleIndex].name.Substring("newBlock0".Length));
             // The hint takes x before y, so column and row are swapped back from the order they
             // were stored in.
             sEventController.showHint(true, fitInfo[possibleIndex, 2], fitInfo[possibleIndex, 1], blockIndex);
         }
 
-        // anyFit is set by any fit at all, so the result stays false while at least one piece
-        // can still be placed.
-        notMove = !anyFit;
-        return notMove;
+        return !anyFit;
     }
 
     public void notMoveCheckAction()
@@ -1814,7 +1797,7 @@ public class eventController1P : MonoBehaviour
                     string[] textTypes = {"text_cool", "text_good", "text_nice", "text_wow" };
                     // One of the four praise texts is picked at random and the others are hidden
                     // before the animation plays.
-                    int textTypeRnd = Random.Range(0, 4);
+                    int textTypeRnd = Random.Range(0, textTypes.Length);
                     for (int i = 0; i < textTypes.Length; i++)
                     {
                         Transform text = textSet.FindChild("texts/" + textTypes[i]);
