@@ -1404,7 +1404,6 @@ public class eventController1P : MonoBehaviour
             {
                 bool fits = false;
                 bool canPlace = false;
-                bool firstFitFound = false;
                 bool[,] blockShape = new bool[4, 4];
                 int[] position = new int[2];
                 int blockIndex = int.Parse(nextBlockObjArray[blockNum].name.Substring("newBlock0".Length));
@@ -1425,7 +1424,7 @@ public class eventController1P : MonoBehaviour
                             {
                                 // A second fit for the same piece stops its scan early, because
                                 // only a single forced placement is worth a hint.
-                                if (firstFitFound)
+                                if (canPlace)
                                 {
                                     keepScanning = false;
                                     fitInfo[blockNum, 0] = 2;
@@ -1433,13 +1432,12 @@ public class eventController1P : MonoBehaviour
                                 }
                                 else
                                 {
-                                    firstFitFound = true;
+                                    canPlace = true;
                                     fitInfo[blockNum, 0] = 1;
                                     fitInfo[blockNum, 1] = y;
                                     fitInfo[blockNum, 2] = x;
                                     anyFit = true;
                                 }
-                                canPlace = true;
                             }
                         }
                     }
